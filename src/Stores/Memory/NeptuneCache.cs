@@ -153,9 +153,9 @@ namespace quaritor.Neptune.Stores.Memory
             // cache before this commit.
             var result = StoreResult.Create(
                 actionType: ActionType.Commit,
-                committed: items,
-                created: list.Where(item => !cache.ContainsKey(CacheUtils.GetStoreId(item))).ToList(),
-                modified: list.Where(item => cache.ContainsKey(CacheUtils.GetStoreId(item))).ToList());
+                items: items,
+                added: list.Where(item => !cache.ContainsKey(CacheUtils.GetStoreId(item))).ToList(),
+                updated: list.Where(item => cache.ContainsKey(CacheUtils.GetStoreId(item))).ToList());
             result.TypeSubject = subjectType;
             // Every committed item gets a new LastUpdated, which restarts its expiry and makes it
             // the newest for eviction.
@@ -179,7 +179,7 @@ namespace quaritor.Neptune.Stores.Memory
             var cache = GetCache(subjectType);
             var result = StoreResult.Create(
                 actionType: ActionType.Delete,
-                queried: cache
+                items: cache
                     .Where(item => ids.Contains(item.Key))
                     .Select(item => item.Value.Item)
                     .ToList(),
