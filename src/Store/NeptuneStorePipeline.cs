@@ -31,9 +31,7 @@ public class NeptuneStorePipeline : INeptuneStore, IBehaviour
         npe.CurrentProgress = Pipeline.Behaviours.Count;
         npe.Items = response.ContextAs<CrudContext>().Items;
         PipelineEventObserver.Invoke(subjectType, npe);
-        // Commit calls the one-argument Invoke, while Get and Delete pass the type as well, so
-        // subject-filtered listeners may not get commit results.
-        StoreObserver.Invoke(new StoreResult
+        StoreObserver.Invoke(subjectType, new StoreResult
         {
             ActionType = ActionType.Commit,
             TypeSubject = subjectType,

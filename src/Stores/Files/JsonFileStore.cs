@@ -47,9 +47,7 @@ namespace quaritor.Neptune.Stores.Files
             {
                 var json = JsonConvert.SerializeObject(item, Formatting.Indented);
                 var id = NeptuneId.Value(item);
-                // Uses the runtime type name, while get and delete use subjectType.Name, so a
-                // subtype is written under a name those calls will not look for.
-                var fileName = string.Format(FileNamePattern, item.GetType().Name, id);
+                var fileName = string.Format(FileNamePattern, subjectType.Name, id);
                 File.WriteAllText(Path.Combine(FolderPath, fileName), json);
             }
 
@@ -78,6 +76,7 @@ namespace quaritor.Neptune.Stores.Files
 
             var result = new StoreResult
             {
+                Items = deleted,
                 Deleted = deleted,
             };
             return Task.FromResult(result);
@@ -90,12 +89,11 @@ namespace quaritor.Neptune.Stores.Files
         }
 
         /// <summary>
-        /// Reads every .json file in the folder regardless of its type prefix, so files for other
-        /// types are included if they deserialize into subjectType.
+        /// Reads every file in the folder that FileNamePattern names for subjectType.
         /// </summary>
         List<object> GetAllFromFolder(Type subjectType)
         {
-            var files = Directory.GetFiles(FolderPath, "*.json");
+            var files = Directory.GetFiles(FolderPath, string.Format(FileNamePattern, subjectType.Name, "*"));
             var subjects = new List<object>();
             foreach (var file in files)
             {
@@ -117,7 +115,7 @@ namespace quaritor.Neptune.Stores.Files
 
         public Task<StoreResult> GetAsync(Type subjectType, List<string>? ids, params object[] otherData)
         {
-            // A null ids list means load every file in the folder.
+            // A null ids list means load every file of this type in the folder.
             if (ids == null)
             {
                 return Task.FromResult(new StoreResult
@@ -166,9 +164,9 @@ namespace quaritor.Neptune.Stores.Files
         public Task<List<string>> GetNIds(Type subjectType, params object[] otherData)
         {
 
-            // Lists every file, not only .json, and reads each one; files that cannot be parsed
-            // are logged and left out.
-            var files = Directory.GetFiles(FolderPath);
+            // Reads each file that FileNamePattern names for subjectType; files that cannot be
+            // parsed are logged and left out.
+            var files = Directory.GetFiles(FolderPath, string.Format(FileNamePattern, subjectType.Name, "*"));
             var ids = new List<string>();
             foreach (var file in files)
             {

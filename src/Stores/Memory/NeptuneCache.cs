@@ -71,9 +71,7 @@ namespace quaritor.Neptune.Stores.Memory
             var result = new List<object>();
             // A null ids list means every id in the cache for this type.
             var idsWType = ids ?? cache.Keys.Cast<string>().ToList();
-            // Entries not asked for are also put on the removal list, so a call with explicit ids
-            // drops every other cached entry of this type.
-            var keysToRemoveBecauseTheyWereExpired = cache.Keys.Where(key => !idsWType.Contains(key)).ToList();
+            var keysToRemoveBecauseTheyWereExpired = new List<object>();
             Logger.Debug($"{nameof(NeptuneCache)}.{nameof(Get)}[{subjectType.Name}]: KnownTypeIdCount[{idsWType.Count}] CacheMemoryCount[{cache.Count}]");
             foreach (var id in idsWType)
             {
