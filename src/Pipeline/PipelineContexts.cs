@@ -34,13 +34,12 @@ public class PipeContext
 public class PipelineResponse
 {
     public BasePipelineContext Context { get; }
-    public PipeContext PipeContext { get; }
-    public List<string> Messages => PipeContext.Messages;
+    public List<string> Messages { get; }
 
     public PipelineResponse(BasePipelineContext context, PipeContext pipeContext)
     {
         Context = context;
-        PipeContext = pipeContext;
+        Messages = pipeContext.Messages;
     }
 
     public T ContextAs<T>() where T : BasePipelineContext => (T)Context;
