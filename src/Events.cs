@@ -21,7 +21,7 @@ public class EventSubjectController<T>
 
     public void Invoke(Type subjectType, T value)
     {
-        foreach (var (listenerSubjectType, listener) in _listeners.ToList())
+        foreach (var (listenerSubjectType, listener) in _listeners)
         {
             if (listenerSubjectType == null || listenerSubjectType == subjectType)
             {

@@ -10,7 +10,7 @@ public class PropData
 
     public PropData(params object[] data)
     {
-        Data = data ?? Array.Empty<object>();
+        Data = data;
     }
 
     public static implicit operator object[](PropData propData) => propData.Data;
