@@ -32,6 +32,9 @@ public class StoreTests
         Assert.Equal("a", Assert.Single(deleted.Deleted).NId);
         Assert.Equal("a", Assert.Single(deleted.Items).NId);
         Assert.False(File.Exists(Path.Combine(folder, "Note_a.json")));
+        // No ids deletes every file of the type, as a get with no ids reads them all.
+        Assert.Equal("b", Assert.Single((await store.DeleteAsync<Note>(null!)).Deleted).NId);
+        Assert.Equal(new[] { "SpecialNote_c.json" }, Directory.GetFiles(folder).Select(Path.GetFileName));
     }
 
     [Fact]
@@ -53,6 +56,9 @@ public class StoreTests
 
         cache.Clear();
         Assert.Empty((await cache.GetAsync<Note>(null)).Items);
+        await cache.CommitAsync(new List<Note> { Note.Of("d") });
+        Assert.Equal("d", Assert.Single((await cache.DeleteAsync<Note>(null!)).Deleted).NId);
+        Assert.Empty(await cache.GetNIds<Note>());
     }
 
     [Fact]
@@ -106,7 +112,7 @@ public class StoreTests
     {
         Assert.Equal("id,name", new FieldQuery("id", "name").GetSelect());
         Assert.Equal("*", new FieldQuery().GetSelect());
-        Assert.Equal("a = @a AND b = @b", new WhereClauses("a = @a", "b = @b").GetWhere());
+        Assert.Equal("(a = @a OR b = @b) AND (c = @c)", new WhereClauses("a = @a OR b = @b", "c = @c").GetWhere());
         Assert.Equal("", new WhereClauses().GetWhere());
     }
 }

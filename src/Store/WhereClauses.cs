@@ -18,9 +18,8 @@ public class WhereClauses
         // that happens.
         if (clauses != null && clauses.Count > 0)
         {
-            // Clauses are joined without parentheses. "a OR b" and "c" give "a OR b AND c", which
-            // binds as a OR (b AND c).
-            sql = string.Join(" AND ", clauses);
+            // Each clause is kept in parentheses, so "a OR b" and "c" give "(a OR b) AND (c)".
+            sql = string.Join(" AND ", clauses.Select(clause => $"({clause})"));
         }
         return sql;
     }

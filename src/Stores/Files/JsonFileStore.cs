@@ -66,7 +66,8 @@ namespace quaritor.Neptune.Stores.Files
         public Task<StoreResult> DeleteAsync(Type subjectType, List<string>? ids, params object[] otherData)
         {
             // Loads the items before their files are removed, so the result can report what was
-            // deleted; ids with no file are skipped there.
+            // deleted; ids with no file are skipped there. No ids means every id of this type.
+            ids ??= GetNIds(subjectType, otherData).Result;
             var deleted = GetAsync(subjectType, ids).Result.Items;
             foreach (var id in ids)
             {

@@ -175,6 +175,8 @@ namespace quaritor.Neptune.Stores.Memory
         public Task<StoreResult> DeleteAsync(Type subjectType, List<string>? ids, params object[] otherData)
         {
             var cache = GetCache(subjectType);
+            // A null ids list means every id in the cache for this type.
+            ids ??= cache.Keys.Cast<string>().ToList();
             var result = StoreResult.Create(
                 actionType: ActionType.Delete,
                 items: cache
