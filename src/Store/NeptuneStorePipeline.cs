@@ -94,14 +94,14 @@ public class NeptuneStorePipeline : INeptuneStore, IBehaviour
     }
     public async Task<StoreResult> CommitAsync(Type subjectType, List<object> items, params object[] propData)
     {
-        // StoreObserver fires twice per call, once inside Commit and once below. The response is
-        // not used, so the result echoes the input list as Items, Added and Updated.
+        // StoreObserver fires twice per call, once inside Commit and once below. Items are the
+        // pass's own; Added and Updated echo the input list.
         var response = await Commit(subjectType, items, propData);
         var result = new StoreResult
         {
             ActionType = ActionType.Commit,
             TypeSubject = subjectType,
-            Items = items,
+            Items = response.ContextAs<CrudContext>().Items,
             Added = items,
             Updated = items,
         };

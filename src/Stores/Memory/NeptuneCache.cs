@@ -111,16 +111,11 @@ namespace quaritor.Neptune.Stores.Memory
         }
 
         /// <summary>
-        /// The check and the insert are separate steps, so two racing first calls may each create a
-        /// cache and one of them is lost.
+        /// The check and the insert are one step, so two racing first calls share one cache.
         /// </summary>
         private TypeNeptuneCache GetCache(Type type)
         {
-            if (!_caches.ContainsKey(type))
-            {
-                _caches[type] = new TypeNeptuneCache();
-            }
-            return _caches[type];
+            return _caches.GetOrAdd(type, _ => new TypeNeptuneCache());
         }
 
         private void AddBehaviour(TypeCacheBehaviour behaviour)

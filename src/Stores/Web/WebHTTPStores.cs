@@ -38,8 +38,8 @@ namespace quaritor.Neptune.Stores.Web
                 var httpTask = new Task<StoreResult>(() =>
                 {
 
-                    var httpClient = new System.Net.Http.HttpClient();
-                    var httpResponse = httpClient.GetAsync(url).Result;
+                    using var httpClient = new System.Net.Http.HttpClient();
+                    using var httpResponse = httpClient.GetAsync(url).Result;
                     var jsonAsString = httpResponse.Content.ReadAsStringAsync().Result;
                     // Only deserialization errors are caught and logged; a failed request or read
                     // throws out of the task and then out of Task.WaitAll.
