@@ -7,8 +7,7 @@ using quaritor.Neptune.Store;
 namespace quaritor.Neptune.Behaviours
 {
     /// <summary>
-    /// Pipeline steps that pass commit, get and delete to the wrapped store; the store must also
-    /// implement the matching ICommit, IGet, IDelete and IGetNIds interfaces or the casts throw.
+    /// Pipeline steps that pass commit, get and delete to the wrapped store.
     /// </summary>
     public class NeptuneStoreBehavior : IBehaviour
     {
@@ -21,7 +20,7 @@ namespace quaritor.Neptune.Behaviours
         [BehaviourCommit]
         public async Task CommitAsync(CrudContext context, PipeContext pipeContext)
         {
-            await ((ICommit)_store).CommitAsync(context.SubjectType, context.Items);
+            await _store.CommitAsync(context.SubjectType, context.Items);
             pipeContext.AddMessage($"Committed[{context.SubjectType.Name}] Count[{context.Items.Count}]");
         }
 
@@ -35,11 +34,10 @@ namespace quaritor.Neptune.Behaviours
             // With no ids given, asks the store for all of its ids for this type.
             if (context.Ids == null)
             {
-                idsToWorkWith = await ((IGetNIds)_store).GetNIds(context.SubjectType, context.PropData);
+                idsToWorkWith = await _store.GetNIds(context.SubjectType, context.PropData);
             }
             var idsToGet = idsToWorkWith.Except(knownItemIds).ToList();
-            var task = ((IGet)_store).GetAsync(context.SubjectType, idsToGet);
-            var result = await task.ConfigureAwait(false);
+            var result = await _store.GetAsync(context.SubjectType, idsToGet).ConfigureAwait(false);
             if (result == null || result.Items == null)
             {
                 return;
@@ -52,8 +50,7 @@ namespace quaritor.Neptune.Behaviours
         public async Task DeleteAsync(CrudContext context, PipeContext pipeContext)
         {
 
-            var task = ((IDelete)_store).DeleteAsync(context.SubjectType, context.Ids);
-            var result = await task.ConfigureAwait(false);
+            var result = await _store.DeleteAsync(context.SubjectType, context.Ids).ConfigureAwait(false);
             // Deleted items are added to the context so later steps can see them.
             context.Items.AddRange(result?.Deleted ?? new List<object>());
             pipeContext.AddMessage($"Deleted[{context.SubjectType.Name}] Result.Deleted[{result?.Deleted?.Count ?? 0}]");
