@@ -45,12 +45,12 @@ namespace quaritor.Neptune.Stores.Web
                     // throws out of the task and then out of Task.WaitAll.
                     try
                     {
-                        var ho = JsonConvert.DeserializeObject(jsonAsString, subjectType);
-                        if (ho != null)
+                        var item = JsonConvert.DeserializeObject(jsonAsString, subjectType);
+                        if (item != null)
                         {
                             lock (result)
                             {
-                                result.Add(ho);
+                                result.Add(item);
                             }
                         }
                     }
@@ -65,12 +65,10 @@ namespace quaritor.Neptune.Stores.Web
                 tasks.Add(httpTask);
                 httpTask.Start();
             }
-            var tasksArray = tasks.ToArray();
             // Blocks until every fetch ends, so the returned task is already completed; item order
             // follows completion order, not id order.
-            Task.WaitAll(tasksArray);
-            var finalResult = Task.FromResult(new StoreResult { Items = result });
-            return finalResult;
+            Task.WaitAll(tasks.ToArray());
+            return Task.FromResult(new StoreResult { Items = result });
         }
 
 
