@@ -23,7 +23,7 @@ public class NeptuneStorePipeline : INeptuneStore, IBehaviour
     {
         // The start event reports progress 0 of N behaviours. A null objs gives an empty list
         // here, but the commit call below still throws on it.
-        var npe = NeptunePipelineEvent.Create<BehaviourCommitAttribute>(ProgressType.Start, 0, Pipeline.Behaviours.Count, objs?.Cast<object>().ToList() ?? new List<object>());
+        var npe = NeptunePipelineEvent.Create<BehaviourCommitAttribute>(ProgressType.Start, 0, Pipeline.Behaviours.Count, objs?.ToList() ?? new List<object>());
         PipelineEventObserver.Invoke(subjectType, npe);
         var response = await CrudBehaviours.CommitAsync(Pipeline, subjectType, objs, propData);
         // The same event object is reused for the finish event. Listeners that kept the first

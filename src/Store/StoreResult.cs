@@ -67,7 +67,7 @@ public class StoreResult<T> : StoreResult
     /// </summary>
     public static StoreResult<T> From(StoreResult storeResult)
     {
-        StoreResult<T> result = new StoreResult<T>
+        return new StoreResult<T>
         {
             ActionType = storeResult.ActionType,
             Items = storeResult.Items.Cast<T>().ToList(),
@@ -75,6 +75,5 @@ public class StoreResult<T> : StoreResult
             Updated = storeResult.UpdatedAs<T>(),
             Deleted = storeResult.DeletedAs<T>(),
         };
-        return result;
     }
 }

@@ -140,19 +140,18 @@ namespace quaritor.Neptune.Stores.Memory
 
         public Task<StoreResult> CommitAsync(Type subjectType, List<object> items, params object[] otherData)
         {
-            var list = items.ToList();
             var cache = GetCache(subjectType);
-            // Created and modified are worked out before AddRange, so they reflect what was in the
+            // Added and updated are worked out before AddRange, so they reflect what was in the
             // cache before this commit.
             var result = StoreResult.Create(
                 actionType: ActionType.Commit,
                 items: items,
-                added: list.Where(item => !cache.ContainsKey(CacheUtils.GetStoreId(item))).ToList(),
-                updated: list.Where(item => cache.ContainsKey(CacheUtils.GetStoreId(item))).ToList());
+                added: items.Where(item => !cache.ContainsKey(CacheUtils.GetStoreId(item))).ToList(),
+                updated: items.Where(item => cache.ContainsKey(CacheUtils.GetStoreId(item))).ToList());
             result.TypeSubject = subjectType;
             // Every committed item gets a new LastUpdated, which restarts its expiry and makes it
             // the newest for eviction.
-            AddRange(list, subjectType);
+            AddRange(items, subjectType);
             return Task.FromResult(result);
         }
 
