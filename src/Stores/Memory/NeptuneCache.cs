@@ -171,16 +171,11 @@ namespace quaritor.Neptune.Stores.Memory
             var cache = GetCache(subjectType);
             // A null ids list means every id in the cache for this type.
             ids ??= cache.Keys.Cast<string>().ToList();
-            var result = StoreResult.Create(
-                actionType: ActionType.Delete,
-                items: cache
-                    .Where(item => ids.Contains(item.Key))
-                    .Select(item => item.Value.Item)
-                    .ToList(),
-                deleted: cache
-                    .Where(item => ids.Contains(item.Key))
-                    .Select(item => item.Value.Item)
-                    .ToList());
+            var deleted = cache
+                .Where(item => ids.Contains(item.Key))
+                .Select(item => item.Value.Item)
+                .ToList();
+            var result = StoreResult.Create(actionType: ActionType.Delete, items: deleted, deleted: deleted);
             foreach (var id in ids)
             {
                 cache.Remove(id);
